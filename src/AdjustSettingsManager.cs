@@ -139,8 +139,8 @@ public class AdjustSettingsManager : MonoBehaviour {
         if (ctime <= 0) { //if frequency limit reached allow update again.
             // A burst runs burstFixCount passes and then the regular single pass, so with 2 a slow
             // interval gets 3 passes.
-            if (burstFixIfUnderThresholdPercent && desiredFps * burstFixPercentUnderFramerate >= fps && displayStatsInDebug) { //if the fps is far below the desired fps run extra optimize passes
-                Debug.Log("Bursting fix!");
+            if (burstFixIfUnderThresholdPercent && desiredFps * burstFixPercentUnderFramerate >= fps) { //if the fps is far below the desired fps run extra optimize passes
+                if (displayStatsInDebug) { Debug.Log("Bursting fix!"); }
                 Optimize(burstFixCount);
             }
             // This is set after the burst passes, so any ctime added during them is dropped. The
@@ -292,15 +292,19 @@ public class AdjustSettingsManager : MonoBehaviour {
         }
         //This is where we save the current settings to next time
         PlayerPrefs.SetFloat("settings_SD", QualitySettings.shadowDistance); //Shadow Distance
-        PlayerPrefs.SetFloat("settings_RD", mainCamera.GetComponent<Camera>().farClipPlane); //Render Distance
+        if (mainCamera != null) {
+            PlayerPrefs.SetFloat("settings_RD", mainCamera.GetComponent<Camera>().farClipPlane); //Render Distance
+        }
         // Stored as bool.ToString(), which LoadSavedSettings compares against true.ToString().
         PlayerPrefs.SetString("settings_SV", QualitySettings.softVegetation.ToString()); //Soft Vegetation
         PlayerPrefs.SetInt("settings_TL", QualitySettings.masterTextureLimit); //Texture Limit
         PlayerPrefs.SetInt("settings_PC", QualitySettings.pixelLightCount); //Pixel Light Count
         if (showSaveDataInDebug == true) {
-            Debug.Log("Saving Data... Shadow Distance: " + PlayerPrefs.GetFloat("settings_SD") + ". Render Distance: " + mainCamera.GetComponent<Camera>().farClipPlane);
+            Debug.Log("Saving Data... Shadow Distance: " + PlayerPrefs.GetFloat("settings_SD") + ". Render Distance: " + PlayerPrefs.GetFloat("settings_RD"));
         }
-        PlayerPrefs.SetFloat("settings_DD", mainTerrain.detailObjectDistance); //Terrain Detal Distance
+        if (mainTerrain != null) {
+            PlayerPrefs.SetFloat("settings_DD", mainTerrain.detailObjectDistance); //Terrain Detal Distance
+        }
     }
 
     /// <summary>
@@ -312,14 +316,16 @@ public class AdjustSettingsManager : MonoBehaviour {
         }
         // PlayerPrefs.GetFloat returns 0 for a missing key, so a 0 here means nothing has been
         // saved yet.
-        if (PlayerPrefs.GetFloat("settings_SD") == 0 || PlayerPrefs.GetFloat("settings_SD") == 0) { //Check for null values due to they will just cause a error and not give any information
+        if (PlayerPrefs.GetFloat("settings_SD") == 0 || PlayerPrefs.GetFloat("settings_RD") == 0) { //Check for null values due to they will just cause a error and not give any information
             Debug.LogError("One or more saved values for settings are null or 0. This is likley because it is the first launch on this computer. If this error persists check your settings.");
             Debug.Log("Skipping the loading of the settings.");
             return;
         }
         //This is where we load the settings from last time
         QualitySettings.shadowDistance = PlayerPrefs.GetFloat("settings_SD"); //Shadow Distance
-        mainCamera.GetComponent<Camera>().farClipPlane = PlayerPrefs.GetFloat("settings_RD"); //Render Distance
+        if (mainCamera != null) {
+            mainCamera.GetComponent<Camera>().farClipPlane = PlayerPrefs.GetFloat("settings_RD"); //Render Distance
+        }
         // Anything other than the exact text of true, including a missing key, turns soft
         // vegetation off.
         if (PlayerPrefs.GetString("settings_SV") == true.ToString()) { //Sort Vegetation
@@ -327,7 +333,9 @@ public class AdjustSettingsManager : MonoBehaviour {
         } else { QualitySettings.softVegetation = false; }
         QualitySettings.masterTextureLimit = PlayerPrefs.GetInt("settings_TL"); //Texture Limit
         QualitySettings.pixelLightCount = PlayerPrefs.GetInt("settings_PC"); // Pixel Light Count
-        mainTerrain.detailObjectDistance = PlayerPrefs.GetFloat("settings_DD");//Terrain Detail Distance
+        if (mainTerrain != null) {
+            mainTerrain.detailObjectDistance = PlayerPrefs.GetFloat("settings_DD");//Terrain Detail Distance
+        }
     }
 
     /// <summary>
@@ -438,9 +446,9 @@ public class AdjustSettingsManager : MonoBehaviour {
                 }
             }
             if (affectPixelLightCount == true) { // if user wants to change pixel light count
-                // Fires only when shadow distance equals minShadowDistance exactly and fps is more
-                // than 15 below desired.
-                if (fps < desiredFps - 15 && QualitySettings.shadowDistance == minShadowDistance) { //if the fps is below desired and shadowdistance is at minumim
+                // Fires only when shadow distance equals minShadowDistance exactly, fps is more
+                // than 15 below desired and a pixel light is left.
+                if (fps < desiredFps - 15 && QualitySettings.shadowDistance == minShadowDistance && QualitySettings.pixelLightCount > 0) { //if the fps is below desired and shadowdistance is at minumim
                     QualitySettings.pixelLightCount--; //reduce the number of pixel lights
                     if (autoSaveSettingsForLoad) {
                         SaveCurrentSettings();
@@ -449,7 +457,7 @@ public class AdjustSettingsManager : MonoBehaviour {
                         Debug.Log("PixelLightCount -1");
                     }
                 }
-                if (fps > desiredFps + 20 && QualitySettings.pixelLightCount <= maxPixelLightCount)// if fps exceeding and we can toggle on
+                if (fps > desiredFps + 20 && QualitySettings.pixelLightCount < maxPixelLightCount)// if fps exceeding and we can toggle on
                 {
                     QualitySettings.pixelLightCount++; // increase the number of pixel lights
                     if (autoSaveSettingsForLoad) {

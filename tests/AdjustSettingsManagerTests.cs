@@ -63,8 +63,7 @@ public class AdjustSettingsManagerTests {
         Camera.main = null;
         Terrain.activeTerrain = null;
         manager.useFpsText = true;
-        manager.autoSaveSettingsForLoad = false; // saving reads the camera and the terrain
-        Awake(gameManager, true);
+        Awake(gameManager, true); // each startup pass saves
         Assert.False(manager.affectRenderDistance);
         Assert.False(manager.affectTerrainDetalDistance);
         Assert.False(manager.useFpsText);
@@ -172,6 +171,13 @@ public class AdjustSettingsManagerTests {
         Awake(restarted);
         AssertSettings(100, 600, 120, false, 1);
         Assert.Equal(2, QualitySettings.pixelLightCount);
+
+        Camera.main = null;
+        Terrain.activeTerrain = null;
+        GameObject withoutCameraOrTerrain = new GameObject("GameManager");
+        withoutCameraOrTerrain.AddComponent<AdjustSettingsManager>();
+        Awake(withoutCameraOrTerrain, true); // loads, then the startup passes go on from 100
+        Assert.Equal(90, QualitySettings.shadowDistance);
 
         gameManager.SendMessage("ClearSavedSettings");
         SetSettings(150, 1000, 80, true, 0, 4);
