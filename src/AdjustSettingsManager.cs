@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Watches the frame rate each frame and, every frequency seconds while autoAdjustEnabled is set,
