@@ -292,7 +292,7 @@ public class AdjustSettingsManager : MonoBehaviour {
         //This is where we save the current settings to next time
         PlayerPrefs.SetFloat("settings_SD", QualitySettings.shadowDistance); //Shadow Distance
         if (mainCamera != null) {
-            PlayerPrefs.SetFloat("settings_RD", mainCamera.GetComponent<Camera>().farClipPlane); //Render Distance
+            PlayerPrefs.SetFloat("settings_RD", mainCamera.farClipPlane); //Render Distance
         }
         // Stored as bool.ToString(), which LoadSavedSettings compares against true.ToString().
         PlayerPrefs.SetString("settings_SV", QualitySettings.softVegetation.ToString()); //Soft Vegetation
@@ -323,7 +323,7 @@ public class AdjustSettingsManager : MonoBehaviour {
         //This is where we load the settings from last time
         QualitySettings.shadowDistance = PlayerPrefs.GetFloat("settings_SD"); //Shadow Distance
         if (mainCamera != null) {
-            mainCamera.GetComponent<Camera>().farClipPlane = PlayerPrefs.GetFloat("settings_RD"); //Render Distance
+            mainCamera.farClipPlane = PlayerPrefs.GetFloat("settings_RD"); //Render Distance
         }
         // Anything other than the exact text of true, including a missing key, turns soft
         // vegetation off.
@@ -373,8 +373,8 @@ public class AdjustSettingsManager : MonoBehaviour {
             if (affectRenderDistance == true) {
                 // Only reached when a camera exists, because Awake clears affectRenderDistance
                 // when none is found.
-                if (fps < desiredFps && mainCamera.GetComponent<Camera>().farClipPlane > minRenderDistance) { //should we affect render distance?
-                    mainCamera.GetComponent<Camera>().farClipPlane -= 5; //Improve performance by lowering render distance
+                if (fps < desiredFps && mainCamera.farClipPlane > minRenderDistance) { //should we affect render distance?
+                    mainCamera.farClipPlane -= 5; //Improve performance by lowering render distance
                     if (autoSaveSettingsForLoad) {
                         SaveCurrentSettings();
                     }
@@ -384,8 +384,8 @@ public class AdjustSettingsManager : MonoBehaviour {
                 }
                 // The upper margin is only 2 fps, and the step up (renderDistanceAdd) can differ
                 // from the step down of 5.
-                if (fps > desiredFps + 2 && mainCamera.GetComponent<Camera>().farClipPlane < maxRenderDistance) {
-                    mainCamera.GetComponent<Camera>().farClipPlane += renderDistanceAdd;
+                if (fps > desiredFps + 2 && mainCamera.farClipPlane < maxRenderDistance) {
+                    mainCamera.farClipPlane += renderDistanceAdd;
                     if (autoSaveSettingsForLoad) {
                         SaveCurrentSettings();
                     }
@@ -472,8 +472,8 @@ public class AdjustSettingsManager : MonoBehaviour {
             if (affectTerrainDetalDistance == true) {//will decrease the terrain object detal distance by detaldistanceSubtration. make sure thats what you want.
                 // The bound is checked before subtracting detaldistanceSubtration, so the distance
                 // can end up to one step below minTerrainDetailDistance.
-                if (fps < desiredFps && mainTerrain.GetComponent<Terrain>().detailObjectDistance > minTerrainDetailDistance) {
-                    mainTerrain.GetComponent<Terrain>().detailObjectDistance -= detaldistanceSubtration; //decrease distance
+                if (fps < desiredFps && mainTerrain.detailObjectDistance > minTerrainDetailDistance) {
+                    mainTerrain.detailObjectDistance -= detaldistanceSubtration; //decrease distance
                     if (autoSaveSettingsForLoad) {
                         SaveCurrentSettings();
                     }
@@ -483,8 +483,8 @@ public class AdjustSettingsManager : MonoBehaviour {
                 }
                 // Rises by a fixed 10 rather than by detaldistanceSubtration, with a 6 fps margin
                 // above desired.
-                if (fps > desiredFps + 6 && mainTerrain.GetComponent<Terrain>().detailObjectDistance < maxTerrainDetailDistance) {
-                    mainTerrain.GetComponent<Terrain>().detailObjectDistance += 10;
+                if (fps > desiredFps + 6 && mainTerrain.detailObjectDistance < maxTerrainDetailDistance) {
+                    mainTerrain.detailObjectDistance += 10;
                     if (autoSaveSettingsForLoad) {
                         SaveCurrentSettings();
                     }

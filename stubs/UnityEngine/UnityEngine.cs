@@ -26,7 +26,7 @@ namespace UnityEngine {
         public void SetActive(bool value) { activeSelf = value; }
 
         public T AddComponent<T>() where T : Component, new() {
-            T component = new T { gameObject = this };
+            T component = new T();
             components.Add(component);
             return component;
         }
@@ -52,11 +52,7 @@ namespace UnityEngine {
         }
     }
 
-    public class Component {
-        public GameObject gameObject { get; internal set; }
-
-        public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-    }
+    public class Component { }
 
     public class MonoBehaviour : Component { }
 
